@@ -1,0 +1,12 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace AppLauncher
+{
+    public class StylesWinforms : UserControl
+    {
+        public StylesWinforms()
+        {
+        }
+    }
+}
