@@ -86,7 +86,7 @@ namespace oblator
             closeEvent?.Invoke(this, e);
         }
 
-        internal void UpdateTabStates(bool selected, bool isFirstTab)
+        internal void UpdateTabStates(bool selected, bool isFirstTab = false)
         {
             // Returns early when nothing changed, so the width animation is not restarted on
             // repeated calls.

@@ -241,7 +241,7 @@ namespace AppLauncher
 		private void DownloadManifestConfig()
 		{
                 HttpClient.GetHttpClient(null).DownloadFiles((LauncherConfig["manifest_address"].ToString() + LauncherConfig["manifest_name"] + "?t=" + new System.Random().Next()),
-					TmpManifestName, OnDownloadSetupConfigCompletedHandler, OnDownloadProgressChangedHandler);
+					System.IO.Path.Combine(RootPath, TmpManifestName), OnDownloadSetupConfigCompletedHandler, OnDownloadProgressChangedHandler);
         }
 
 		private void OnDownloadSetupConfigCompletedHandler(object sender, AsyncCompletedEventArgs e)
@@ -348,7 +348,7 @@ namespace AppLauncher
 			for (int i = 0; i < deleteFileList.Count; i++)
 			{
 				file = deleteFileList[i];
-				deleteFileName = System.IO.Path.Combine(AppDataPath, file.Uri, file.Name);
+				deleteFileName = System.IO.Path.Combine(AppDataPath + file.Uri, file.Name);
 				if (System.IO.File.Exists(deleteFileName))
 				{
 					System.IO.File.Delete(deleteFileName);

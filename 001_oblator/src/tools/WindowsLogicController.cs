@@ -267,9 +267,10 @@ namespace oblator.tools
 
         /// <summary>
         /// Opens a new tab with its own session partition. With openid, token and uin it logs in
-        /// straight to the saved account. Without all three, it opens the login page.
+        /// straight to the saved account. Without all three, it opens the login page. A customUrl
+        /// is opened instead of either.
         /// </summary>
-        internal void CreateTab(string openid = null, string token = null, string uin = null)
+        internal void CreateTab(string openid = null, string token = null, string uin = null, string customUrl = null)
         {
             // Children also holds the add-tab button as its last child, so Count - 1 is the number
             // of tabs.
@@ -318,6 +319,7 @@ namespace oblator.tools
             requestContextSettings.CachePath = sessionPartitionPath;
             var rc = new RequestContext(requestContextSettings);
             ChromiumWebBrowser browser = new ChromiumWebBrowser("", rc);
+            browser.RequestHandler = new CustomRequestHandler();
             browser.BrowserSettings.SansSerifFontFamily = "SimSun";
             // Preferences on a request context have to be set on the CEF UI thread.
             Cef.UIThreadTaskFactory.StartNew(() =>
@@ -345,7 +347,11 @@ namespace oblator.tools
                 // Cookies are cleared before loading so that the session starts clean.
                 browser.GetCookieManager().DeleteCookies();
                 string date = Utils.GetDateTimeLongString();
-                if (string.IsNullOrEmpty(openid) || string.IsNullOrEmpty(token) || string.IsNullOrEmpty(uin))
+                if (customUrl != null)
+                {
+                    browser.Load(customUrl);
+                }
+                else if (string.IsNullOrEmpty(openid) || string.IsNullOrEmpty(token) || string.IsNullOrEmpty(uin))
                 {
                     string url = GlobalSettings.GetGameEntrance();
                     browser.Load(string.Format(url, "login", date));
@@ -533,6 +539,19 @@ namespace oblator.tools
 
         }
 
+        /// <summary>
+        /// Opens a new tab on the given address, labelled with the title.
+        /// </summary>
+        internal void OpenCustomUrl(string url, string title)
+        {
+            int tabCount = tabContentList.Count;
+            CreateTab(customUrl: url);
+            if (tabContentList.Count > tabCount)
+            {
+                tabContentList[tabCount].tab.UpdateTabLabel(title);
+            }
+        }
+
         internal void ChooseAccountToLogin(string openid, string token, string uin)
         {
             Console.WriteLine("choose account login:" + openid + "      uin:" + uin);
@@ -672,7 +691,7 @@ namespace oblator.tools
 
         internal void ShowQuickLoginDialog()
         {
-            List<GridItem> uinAccountList = GlobalSettings.GetUinAccountList();
+            List<UinAccount> uinAccountList = GlobalSettings.GetUinAccountList();
             if (uinAccountList.Count > 0)
             {
                 QuickLoginDialog dialog = new QuickLoginDialog(uinAccountList);
