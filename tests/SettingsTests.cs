@@ -33,7 +33,6 @@ namespace Tests
         /// </summary>
         internal static void Restart()
         {
-            GlobalSettings.GetInstance().cacheData = null;
             Assert.True(GlobalSettings.GetInstance().InitCacheData());
         }
     }

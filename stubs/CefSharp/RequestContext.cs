@@ -39,12 +39,12 @@ namespace CefSharp
     {
         private readonly Dictionary<string, object> preferences = new Dictionary<string, object>();
 
+        /// <summary>
+        /// Nothing is written to disk, so the settings' cache path is not used.
+        /// </summary>
         public RequestContext(RequestContextSettings settings)
         {
-            CachePath = settings.CachePath;
         }
-
-        public string CachePath { get; }
 
         /// <summary>
         /// The cookies of every browser that shares this context.

@@ -69,30 +69,28 @@ namespace CefSharp.WinForms
             return ((RequestContext)RequestContext).CookieManager;
         }
 
+        /// <summary>
+        /// No page is rendered, so there are no dev tools to close.
+        /// </summary>
         public void CloseDevTools()
         {
-            browser.DevToolsOpen = false;
         }
 
+        /// <summary>
+        /// No page is rendered or played, so muting, dev tools and closing have nothing to act on.
+        /// </summary>
         private class Browser : IBrowser, IBrowserHost
         {
-            internal bool AudioMuted;
-            internal bool DevToolsOpen;
-            internal bool Closed;
-
             public void SetAudioMuted(bool mute)
             {
-                AudioMuted = mute;
             }
 
             public void ShowDevTools()
             {
-                DevToolsOpen = true;
             }
 
             public void CloseBrowser(bool forceClose)
             {
-                Closed = true;
             }
         }
     }
