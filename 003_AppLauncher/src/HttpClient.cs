@@ -43,7 +43,7 @@ namespace AppLauncher
             _client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
             _client.Encoding = Encoding.UTF8;
             _client.UploadDataCompleted += new UploadDataCompletedEventHandler(callback);
-            _client.UploadStringAsync(new Uri(url), "POST", JsonData2String(data));
+            _client.UploadDataAsync(new Uri(url), "POST", Encoding.UTF8.GetBytes(JsonData2String(data)));
         }
 
         private void UploadCompletedCallback(object sender, UploadDataCompletedEventArgs e)
@@ -58,7 +58,7 @@ namespace AppLauncher
             {
                 foreach (string key in data.Keys)
                 {
-                    dataString += key + "=" + data[key] + "&";
+                    dataString += Uri.EscapeDataString(key) + "=" + Uri.EscapeDataString(Convert.ToString(data[key])) + "&";
                 }
                 if (dataString.Length > 1)
                     dataString = dataString.Substring(0, dataString.Length - 1);

@@ -166,6 +166,9 @@ namespace AppLauncher
 			Utils.WriteLog("start step " + _nextState.ToString());
 			try
 			{
+				// 下载失败：交给下面的启动失败处理
+				if (p is Exception)
+					throw (Exception)p;
 				switch (_nextState)
 				{
 					case State.LauncherStart:
@@ -246,6 +249,8 @@ namespace AppLauncher
 
 		private void OnDownloadSetupConfigCompletedHandler(object sender, AsyncCompletedEventArgs e)
 		{
+			if (OnDownloadFailed(e))
+				return;
 			var configString = System.IO.File.ReadAllText(System.IO.Path.Combine(RootPath, TmpManifestName));
 			var jsonData = JsonMapper.ToObject(configString);
 			RemoteVersionManifest = jsonData;
@@ -348,7 +353,7 @@ namespace AppLauncher
 			for (int i = 0; i < deleteFileList.Count; i++)
 			{
 				file = deleteFileList[i];
-				deleteFileName = System.IO.Path.Combine(AppDataPath + file.Uri, file.Name);
+				deleteFileName = System.IO.Path.Combine(AppDataPath, file.Uri.TrimStart('/', '\\'), file.Name);
 				if (System.IO.File.Exists(deleteFileName))
 				{
 					System.IO.File.Delete(deleteFileName);
@@ -356,7 +361,7 @@ namespace AppLauncher
 				}
 			}
 
-			_updateProgressBarHandler.Invoke((int)Math.Floor(deleteFileList.Count * 100.0 / totalFiles));
+			_updateProgressBarHandler.Invoke((int)Math.Floor(deleteFileList.Count * 100.0 / Math.Max(totalFiles, 1)));
 
 			//再开始更新
 			Utils.WriteLog("act delete: " + actDelete) ;
@@ -375,10 +380,13 @@ namespace AppLauncher
 			}
 
 			var file = createAndUpdateFileList[index];
-			var tmpLocalFile = System.IO.Path.Combine(AppDataPath + file.Uri, file.Name);
+			var tmpLocalFile = System.IO.Path.Combine(AppDataPath, file.Uri.TrimStart('/', '\\'), file.Name);
+			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tmpLocalFile));
 			var tmpRmoteFile = RemoteVersionManifest["download_url"] + file.Uri + "/" + file.Name + "?t=" + new System.Random().Next();
 			HttpClient.GetHttpClient(null).DownloadFiles(tmpRmoteFile, tmpLocalFile, 
 				(object s, AsyncCompletedEventArgs a) => {
+				if (OnDownloadFailed(a))
+					return;
 				index++;
 				Utils.WriteLog("file updated: "+ tmpRmoteFile);
 				_updateProgressBarHandler.Invoke((int)Math.Floor((totalFiles - createAndUpdateFileList.Count + index)*100.0/ totalFiles));
@@ -469,7 +477,7 @@ namespace AppLauncher
 		{
 			int res = CheckVersions(_version, new Version(RemoteVersionManifest["app_version"].ToString()));
             Utils.WriteLog("---------检查更新:" + res);
-			if (res == 0)
+			if (res >= 0)
 			{
 				_nextState = State.CompareUpdateResVersion;
 				_nextStateParam = null;
@@ -569,6 +577,8 @@ namespace AppLauncher
 		}
 		private void OnDownloadLauncherCompletedHandler(object sender, AsyncCompletedEventArgs e)
 		{
+			if (OnDownloadFailed(e))
+				return;
 			_updateProgressBarHandler.Invoke(100);
 			_nextState = State.InstallLauncher;
 			_nextStateParam = null;
@@ -610,6 +620,17 @@ namespace AppLauncher
 				_nextState = State.CompareUpdateResManifest;
 				_nextStateParam = null;
 			}
+		}
+
+		// 下载出错或被取消时，下一步按启动失败处理
+		private bool OnDownloadFailed(AsyncCompletedEventArgs e)
+		{
+			if (e.Error == null && !e.Cancelled)
+				return false;
+			Utils.WriteLog("下载失败", e.Error);
+			_nextStateParam = e.Error ?? new OperationCanceledException();
+			_nextState = State.ExitLauncher;
+			return true;
 		}
 
 		private void OnDownloadProgressChangedHandler(object sender, DownloadProgressChangedEventArgs e)

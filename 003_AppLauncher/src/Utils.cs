@@ -16,7 +16,7 @@ namespace AppLauncher
                 {
                     file.WriteLine(DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss] ") + str);
                     if(e!=null)
-                        Console.WriteLine(e.Message + "\n" + e.StackTrace);
+                        file.WriteLine(e.Message + "\n" + e.StackTrace);
                 }
             }
             catch (Exception ex)
@@ -34,6 +34,8 @@ namespace AppLauncher
         public static string GetLogContent()
         {
             string retVal = string.Empty;
+            if (!System.IO.File.Exists(LOG_PATH))
+                return retVal;
             using (System.IO.StreamReader file = new System.IO.StreamReader(LOG_PATH))
             {
                 retVal = file.ReadToEnd();
