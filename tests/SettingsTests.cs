@@ -88,5 +88,16 @@ namespace Tests
             Assert.Equal(700, (int)GlobalSettings.GetWindowSize()["h"]);
             Assert.True(GlobalSettings.GetWindowMaxSettings());
         }
+
+        [Fact]
+        public void LogContentIsEmptyAfterAReset()
+        {
+            Directory.CreateDirectory(GlobalSettings.LOCAL_APP_DATA_PATH);
+            Utils.ResetLog();
+            Assert.Equal("", Utils.GetLogContent());
+
+            Utils.WriteLog("after reset");
+            Assert.Contains("after reset", Utils.GetLogContent());
+        }
     }
 }

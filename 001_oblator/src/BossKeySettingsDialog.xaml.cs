@@ -23,8 +23,8 @@ namespace oblator
         /// </summary>
         List<string> bossKeyGroup;
         /// <summary>
-        /// Set once a main key has been captured; if it is unset on key release, the text reverts
-        /// to the saved hotkey.
+        /// Set once a main key has been captured and cleared when a new press starts; if it is
+        /// unset on key release, the text reverts to the saved hotkey.
         /// </summary>
         bool perfectKeyGroup;
         /// <summary>
@@ -92,6 +92,7 @@ namespace oblator
             {
                 bossKeyGroup = new List<string>();
                 this.bossKeyGroup = bossKeyGroup;
+                perfectKeyGroup = false;
             }
             else if (bossKeyGroup.Count >= 4)
             {
@@ -139,7 +140,7 @@ namespace oblator
         private void OnThis_KeyUp(object sender, KeyEventArgs e)
         {
             if (this.chkEnable.IsChecked == false) return;
-            if (!perfectKeyGroup || "Ctrl + Shift + Z_F12".Equals(this.ShortcutText))
+            if (!perfectKeyGroup || "Ctrl + Shift + F12".Equals(this.ShortcutText))
             {
                 this.ShortcutText = oldBosskey["keys"].ToString();
                 perfectKeyGroup = false;
@@ -186,6 +187,7 @@ namespace oblator
         private void ShowDefaultHotKey()
         {
             var temp = this.oldBosskey;
+            this.ShortcutText = temp["keys"].ToString();
             if ("1".Equals(temp["enable"].ToString()))
             {
                 this.chkEnable.IsChecked = true;
@@ -194,7 +196,6 @@ namespace oblator
             {
                 this.chkEnable.IsChecked = false;
             }
-            this.ShortcutText = temp["keys"].ToString();
             this.oldBosskey = temp;           
         }
 

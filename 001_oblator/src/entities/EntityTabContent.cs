@@ -52,8 +52,8 @@ namespace oblator.entities
         }
 
         /// <summary>
-        /// Closes dev tools and the browser before disposing it. Setting browser to null makes a
-        /// second call do nothing.
+        /// Closes dev tools and the browser, once it is initialized, before disposing it. Setting
+        /// browser to null makes a second call do nothing.
         /// </summary>
         public void Dispose()
         {
@@ -64,8 +64,11 @@ namespace oblator.entities
                 {
                     b.RequestContext.Dispose();
                 }
-                b.CloseDevTools();
-                b.GetBrowser().CloseBrowser(true);
+                if (b.IsBrowserInitialized)
+                {
+                    b.CloseDevTools();
+                    b.GetBrowser().CloseBrowser(true);
+                }
                 b.Dispose();
                 browser = null;
             }

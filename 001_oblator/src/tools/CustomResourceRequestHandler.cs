@@ -42,24 +42,24 @@ namespace oblator.tools
                 {
                     // Replace works on the whole URL text, so the host string is also swapped
                     // wherever it appears in the path or query, not only in the authority part.
-                    return originalUri.ToString().Replace(originalUri.Host, "test-nc.qzone.qq.com");
+                    return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-nc.qzone.qq.com");
                 }
                 if (originalUri.Host.Equals("farm.qzone.qq.com"))
                 {
-                    return originalUri.ToString().Replace(originalUri.Host, "test-nc.qzone.qq.com");
+                    return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-nc.qzone.qq.com");
                 }
                 if (originalUri.Host.Equals("test.farm.qzone.qq.com"))
                 {
-                    return originalUri.ToString().Replace(originalUri.Host, "test-nc.qzone.qq.com");
+                    return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-nc.qzone.qq.com");
                 }
                 if (originalUri.Host.Equals("test.farm.hydra.qzone.qq.com"))
                 {
-                    return originalUri.ToString().Replace(originalUri.Host, "test-nc.qzone.qq.com");
+                    return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-nc.qzone.qq.com");
                 }
                 // appbase goes to the hydra test host, not test-nc, in every edition.
                 if (originalUri.Host.Equals("appbase.qzone.qq.com"))
                 {
-                    return originalUri.ToString().Replace(originalUri.Host, "test.farm.hydra.qzone.qq.com");
+                    return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.farm.hydra.qzone.qq.com");
                 }
             }
             else if (type == 2)//简体FLASH渠道
@@ -71,55 +71,55 @@ namespace oblator.tools
                 {
                     if (originalUri.Host.Equals("appimg.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("appimg1.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("appimg2.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("appimg3.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("ctc.appimg.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("ctc.appimg1.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("ctc.appimg2.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("ctc.appimg3.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("farm.qzone.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test-nc.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-nc.qzone.qq.com");
                     }
                     if (originalUri.Host.Equals("nc.qzone.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test-nc.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-nc.qzone.qq.com");
                     }
                     if (originalUri.Host.Equals("test.farm.qzone.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test-nc.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-nc.qzone.qq.com");
                     }
                     if (originalUri.Host.Equals("test.farm.hydra.qzone.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test-nc.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-nc.qzone.qq.com");
                     }
                     if (originalUri.Host.Equals("appbase.qzone.qq.com"))
                     {
-                        return originalUri.ToString().Replace(originalUri.Host, "test.farm.hydra.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.farm.hydra.qzone.qq.com");
                     }
                 }
             }
@@ -131,46 +131,46 @@ namespace oblator.tools
                     originalUri.PathAndQuery.IndexOf("/happyfarm/qc_login/") == -1)
                 {
                     if (originalUri.Host.Equals("appimg.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("appimg1.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("appimg2.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("appimg3.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("ctc.appimg.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("ctc.appimg1.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("ctc.appimg2.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("ctc.appimg3.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.appimg.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.appimg.qq.com");
                     }
                     if (originalUri.Host.Equals("farm.qzone.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test-mc.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-mc.qzone.qq.com");
                     }
                     if (originalUri.Host.Equals("mc.qzone.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test-mc.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-mc.qzone.qq.com");
                     }
                     if (originalUri.Host.Equals("nc.qzone.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test-mc.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-mc.qzone.qq.com");
                     }
                     if (originalUri.Host.Equals("test.farm.qzone.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test-mc.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-mc.qzone.qq.com");
                     }
                     if (originalUri.Host.Equals("test.farm.hydra.qzone.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test-mc.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test-mc.qzone.qq.com");
                     }
                     if (originalUri.Host.Equals("appbase.qzone.qq.com")){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.farm.hydra.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.farm.hydra.qzone.qq.com");
                     }
                     // mcbase is redirected except for js/conf.js and qzfl_for_qzone.js, which
                     // still load from the live host. The IndexOf check matches these names
@@ -178,13 +178,13 @@ namespace oblator.tools
                     if (originalUri.Host.Equals("mcbase.qzone.qq.com") &&
                         originalUri.PathAndQuery.IndexOf("js/conf.js") == -1 &&
                         originalUri.PathAndQuery.IndexOf("qzfl_for_qzone.js") == -1){
-                        return originalUri.ToString().Replace(originalUri.Host, "test.farm.hydra.qzone.qq.com");
+                        return originalUri.AbsoluteUri.Replace(originalUri.Host, "test.farm.hydra.qzone.qq.com");
                     }
                 }
             }
 
             // Reached for type 0, unknown types, excluded paths and unlisted hosts.
-            return originalUri.ToString();
+            return originalUri.AbsoluteUri;
         }
     }
 }

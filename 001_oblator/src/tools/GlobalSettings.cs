@@ -506,10 +506,10 @@ namespace oblator.tools
                 CEF_CACHE_PATH = Path.Combine(LOCAL_APP_DATA_PATH, "BrowserCache");
                 settings.CachePath = CEF_CACHE_PATH;
                 Utils.WriteLog("init cef cache path:" + CEF_CACHE_PATH);
+                Cef.EnableHighDPISupport();
                 // Cef.Initialize may be called only once per process, so this method must not run
                 // twice.
                 Cef.Initialize(settings);
-                Cef.EnableHighDPISupport();
             }
             catch (Exception ex)
             {

@@ -27,9 +27,7 @@ namespace oblator.tools
                     sw.WriteLine(DateTime.Now.ToString("[yyyy-MM-dd HH:mm:ss] ") + str);
                     if (e != null)
                     {
-                        // Exception details go only to the console; the file gets just the message
-                        // text.
-                        Console.WriteLine(e.Message + "\n" + e.StackTrace);
+                        sw.WriteLine(e.Message + "\n" + e.StackTrace);
                     }
                 }
             }catch(Exception ex)
@@ -50,7 +48,11 @@ namespace oblator.tools
         public static string GetLogContent()
         {
             string str = string.Empty;
-            // Throws if the log file does not exist, for example right after ResetLog.
+            // Empty if the log file does not exist, for example right after ResetLog.
+            if (!System.IO.File.Exists(LOG_PATH))
+            {
+                return str;
+            }
             using (var reader = new System.IO.StreamReader(LOG_PATH))
             {
                 str = reader.ReadToEnd();

@@ -383,7 +383,8 @@ namespace oblator.tools
         private void BrowserAddress_Changed(object sender, AddressChangedEventArgs e)
         {
             string newUrl = e.Address;
-            ReadCookiesByUrlChanged(newUrl, sender);
+            // The event comes on the browser engine's thread; the tab list and the timer belong to the UI thread.
+            window.Dispatcher.BeginInvoke(new Action(() => ReadCookiesByUrlChanged(newUrl, sender)));
         }
 
         /// <summary>
@@ -743,12 +744,11 @@ namespace oblator.tools
                 {
                     var cookieManager = item.browser.GetCookieManager();
                     var request = item.browser.RequestContext;
-                    // The reload is issued before cookies are deleted, and both happen without
-                    // waiting for each other.
-                    item.browser.Reload(ignoreCache: true);
+                    // Cookies are deleted before the reload, so the page does not keep the old session.
                     cookieManager.DeleteCookies();
                     request.ClearHttpAuthCredentials();
                     request.ClearSchemeHandlerFactories();
+                    item.browser.Reload(ignoreCache: true);
                 }
             }
         }
