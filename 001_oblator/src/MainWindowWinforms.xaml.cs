@@ -94,7 +94,7 @@ namespace oblator
 
         private void Snapshot_Click(object sender, RoutedEventArgs e)
         {
-            windowController.TakeSnapshort();
+            windowController.TakeSnapshot();
         }
 
         private void BossKey_Click(object sender, RoutedEventArgs e)

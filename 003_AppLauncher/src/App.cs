@@ -66,7 +66,7 @@ namespace AppLauncher
             }
         }
 
-        public void ReleaseMutext()
+        public void ReleaseMutex()
         {
             // 增强版互斥体释放
             if (_mutex != null)
@@ -112,7 +112,7 @@ namespace AppLauncher
 
         protected override void OnExit(ExitEventArgs e)
         {
-            ReleaseMutext();
+            ReleaseMutex();
             base.OnExit(e);
         }
     }

@@ -216,20 +216,20 @@ namespace AppLauncher
 				window.ShowMessageBox(MessageDialogWindow.MessageWindowType.ConfirmAndCancel, MessageDialogWindow.MessageWindowInfo.Error, "启动失败，建议重新启动或者重新安装。", () =>
 				{
 					string pfParamStr = GetPFParamByChannel();
-					string browerAddress;
+					string browserAddress;
 					if (RemoteVersionManifest != null && RemoteVersionManifest.ContainsKey("official_address"))
 					{
-						browerAddress = RemoteVersionManifest["official_address"].ToString() + new Random().Next() + pfParamStr;
+						browserAddress = RemoteVersionManifest["official_address"].ToString() + new Random().Next() + pfParamStr;
 					}
 					else if (LocalVersionManifest != null && LocalVersionManifest.ContainsKey("official_address"))
 					{
-						browerAddress = LocalVersionManifest["official_address"].ToString() + new Random().Next() + pfParamStr;
+						browserAddress = LocalVersionManifest["official_address"].ToString() + new Random().Next() + pfParamStr;
 					}
 					else
 					{
-						browerAddress = "https://downloads.example/miniclient/release/downloadmini.html?v=" + new Random().Next();
+						browserAddress = "https://downloads.example/miniclient/release/downloadmini.html?v=" + new Random().Next();
 					}
-					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(browerAddress));
+					System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(browserAddress));
 				}, () =>
 				{
 					Environment.Exit(0);
@@ -382,13 +382,13 @@ namespace AppLauncher
 			var file = createAndUpdateFileList[index];
 			var tmpLocalFile = System.IO.Path.Combine(AppDataPath, file.Uri.TrimStart('/', '\\'), file.Name);
 			System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tmpLocalFile));
-			var tmpRmoteFile = RemoteVersionManifest["download_url"] + file.Uri + "/" + file.Name + "?t=" + new System.Random().Next();
-			HttpClient.GetHttpClient(null).DownloadFiles(tmpRmoteFile, tmpLocalFile, 
+			var tmpRemoteFile = RemoteVersionManifest["download_url"] + file.Uri + "/" + file.Name + "?t=" + new System.Random().Next();
+			HttpClient.GetHttpClient(null).DownloadFiles(tmpRemoteFile, tmpLocalFile, 
 				(object s, AsyncCompletedEventArgs a) => {
 				if (OnDownloadFailed(a))
 					return;
 				index++;
-				Utils.WriteLog("file updated: "+ tmpRmoteFile);
+				Utils.WriteLog("file updated: "+ tmpRemoteFile);
 				_updateProgressBarHandler.Invoke((int)Math.Floor((totalFiles - createAndUpdateFileList.Count + index)*100.0/ totalFiles));
 				LoopHotFixUpdate(createAndUpdateFileList, index, totalFiles);
 			});
@@ -400,7 +400,7 @@ namespace AppLauncher
 			var appPath = System.IO.Path.Combine(AppDataPath, LauncherConfig["app_exe"].ToString());
 			if (System.IO.File.Exists(appPath)) {
 				//launch
-				App.CurrentApp.ReleaseMutext();
+				App.CurrentApp.ReleaseMutex();
 				var proc = new System.Diagnostics.Process();
 				var info = new System.Diagnostics.ProcessStartInfo(appPath, "loginType=" + GetLoginTypeByChannel());
 				proc.StartInfo = info;
@@ -483,11 +483,11 @@ namespace AppLauncher
 				_nextStateParam = null;
 				return;
 			}
-			JsonData upateTipsConfig = RemoteVersionManifest["update_tips"];
-            string upateTips = null;
-			for (int i = 0; i < upateTipsConfig.Count; i++)
+			JsonData updateTipsConfig = RemoteVersionManifest["update_tips"];
+            string updateTips = null;
+			for (int i = 0; i < updateTipsConfig.Count; i++)
 			{
-				var ts = (string)upateTipsConfig[i];
+				var ts = (string)updateTipsConfig[i];
 				Utils.WriteLog("---------update config:"+ ts);
 				var tips = ts.Split('#');
                 Version checkVersion = new Version(tips[0]);
@@ -495,16 +495,16 @@ namespace AppLauncher
 				{
 					if (tips.Length < 2)
 						break;
-					upateTips = tips[1];
+					updateTips = tips[1];
                     break;
                 }
             }
 
             if (res == -1)
 			{
-				if (upateTips == null)
-					upateTips = "微端安装包已更新，是否下载安装？";
-				window.ShowMessageBox(MessageDialogWindow.MessageWindowType.ConfirmAndCancel, MessageDialogWindow.MessageWindowInfo.Info, upateTips, () =>
+				if (updateTips == null)
+					updateTips = "微端安装包已更新，是否下载安装？";
+				window.ShowMessageBox(MessageDialogWindow.MessageWindowType.ConfirmAndCancel, MessageDialogWindow.MessageWindowInfo.Info, updateTips, () =>
 				{
 					Utils.WriteLog("-----------user choose to  update launcher");
 					_nextState = State.DownloadNewInstaller;
@@ -524,9 +524,9 @@ namespace AppLauncher
 			}
 			else
 			{
-				if (upateTips == null)
-					upateTips = "抱歉，您的微端版本太低，请下载安装最新版本？";
-				window.ShowMessageBox(MessageDialogWindow.MessageWindowType.Confirm, MessageDialogWindow.MessageWindowInfo.Warning, upateTips, () => 
+				if (updateTips == null)
+					updateTips = "抱歉，您的微端版本太低，请下载安装最新版本？";
+				window.ShowMessageBox(MessageDialogWindow.MessageWindowType.Confirm, MessageDialogWindow.MessageWindowInfo.Warning, updateTips, () => 
 				{
 					Utils.WriteLog("-----------user choose to  update launcher");
 					_nextState = State.DownloadNewInstaller;
@@ -539,12 +539,12 @@ namespace AppLauncher
 			}
 		}
 
-		private int CheckVersions(Version localVersion, Version removeVersion)
+		private int CheckVersions(Version localVersion, Version remoteVersion)
 		{
-			int res = localVersion.CompareTo(removeVersion);
+			int res = localVersion.CompareTo(remoteVersion);
 			if (res < 0)
 			{
-				if (localVersion.Major != removeVersion.Major || localVersion.Minor != removeVersion.Minor)
+				if (localVersion.Major != remoteVersion.Major || localVersion.Minor != remoteVersion.Minor)
 					res = -2;
 				else
 					res = -1;

@@ -14,7 +14,7 @@ namespace oblator.entities
         internal string openId { get; set; }
         internal string token { get; set; }
         internal string uin { get; set; }
-        internal string gameNickanme { get; set; }
+        internal string gameNickname { get; set; }
 
         internal int fetchCookieTimes;
 
@@ -26,16 +26,16 @@ namespace oblator.entities
         }
 
         /// <summary>
-        /// Side effect: when gameNickanme is empty it is set to uin, so the nickname check passes
+        /// Side effect: when gameNickname is empty it is set to uin, so the nickname check passes
         /// whenever uin is present.
         /// </summary>
         internal bool IsAccountInfoComplete()
         {
-            if (string.IsNullOrEmpty(gameNickanme))
+            if (string.IsNullOrEmpty(gameNickname))
             {
-                gameNickanme = uin;
+                gameNickname = uin;
             }
-            return !string.IsNullOrEmpty(openId) && !string.IsNullOrEmpty(token) && !string.IsNullOrEmpty(uin) && !string.IsNullOrEmpty(gameNickanme);
+            return !string.IsNullOrEmpty(openId) && !string.IsNullOrEmpty(token) && !string.IsNullOrEmpty(uin) && !string.IsNullOrEmpty(gameNickname);
         }
 
         internal bool IsAccountInfoNecessaryComplete()

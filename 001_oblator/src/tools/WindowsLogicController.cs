@@ -237,23 +237,23 @@ namespace oblator.tools
                         }
                         else if (GlobalSettings.NICKNAME_KEY.Equals(cookie.Name) && !string.IsNullOrEmpty(cookie.Value))
                         {
-                            item.gameNickanme = cookie.Value;
+                            item.gameNickname = cookie.Value;
                         }
                     }
-                    // IsAccountInfoComplete fills gameNickanme from uin when it is empty, so the
+                    // IsAccountInfoComplete fills gameNickname from uin when it is empty, so the
                     // check only needs openId, token and uin to be present.
                     if (item.IsAccountInfoComplete())
                     {
                         GlobalSettings.SaveUinAccount(item.uin, item.openId, item.token);
                         window.Dispatcher.Invoke(() =>
                         {
-                            if (string.IsNullOrEmpty(item.gameNickanme))
+                            if (string.IsNullOrEmpty(item.gameNickname))
                             {
                                 item.tab.UpdateTabLabel(item.uin);
                             }
                             else
                             {
-                                item.tab.UpdateTabLabel(item.gameNickanme);
+                                item.tab.UpdateTabLabel(item.gameNickname);
                             }
                         });
                     }
@@ -439,7 +439,7 @@ namespace oblator.tools
                             item.uin = null;
                             item.openId = null;
                             item.token = null;
-                            item.gameNickanme = null;
+                            item.gameNickname = null;
                             item.browser.GetCookieManager().DeleteCookies();
                         }
                     }
@@ -857,7 +857,7 @@ namespace oblator.tools
             return true;
         }
 
-        internal void TakeSnapshort()
+        internal void TakeSnapshot()
         {
             try
             {
