@@ -98,34 +98,33 @@ namespace oblator
             {
                 return;
             }
-            var ki = (int)e.Key;
-            // The code treats 118/119 as Ctrl, 116/117 as Shift and 156/120/121 as Alt; a modifier
-            // that is already held (key repeat) falls through and adds nothing.
-            if (!bossKeyGroup.Contains("Ctrl") && (118 == ki || 119 == ki))
+            // Alt comes in as Key.System; a modifier that is already held (key repeat) falls
+            // through and adds nothing.
+            if (!bossKeyGroup.Contains("Ctrl") && (Key.LeftCtrl == e.Key || Key.RightCtrl == e.Key))
             {
                 bossKeyGroup.Add("Ctrl");
             }
-            else if (!bossKeyGroup.Contains("Shift") && (116 == ki || 117 == ki))
+            else if (!bossKeyGroup.Contains("Shift") && (Key.LeftShift == e.Key || Key.RightShift == e.Key))
             {
                 bossKeyGroup.Add("Shift");
             }
-            else if (!bossKeyGroup.Contains("Alt") && (156 == ki || 120 == ki || 121 == ki) && bossKeyGroup.Contains("Ctrl"))
+            else if (!bossKeyGroup.Contains("Alt") && (Key.System == e.Key || Key.LeftAlt == e.Key || Key.RightAlt == e.Key) && bossKeyGroup.Contains("Ctrl"))
             {
                 bossKeyGroup.Add("Alt");
             }
-            else if (!(118 == ki || 119 == ki || 116 == ki || 117 == ki || 156 == ki || 120 == ki || 121 == ki))
+            else if (!(Key.LeftCtrl == e.Key || Key.RightCtrl == e.Key || Key.LeftShift == e.Key || Key.RightShift == e.Key || Key.System == e.Key || Key.LeftAlt == e.Key || Key.RightAlt == e.Key))
             {
                 // Only the first non-modifier key is kept; later ones are ignored.
-                bool temp = true;
+                bool noMainKey = true;
                 foreach (var item in bossKeyGroup)
                 {
                     if (item.StartsWith("Z_"))
                     {
-                        temp = false;
+                        noMainKey = false;
                         break;
                     }
                 }                
-                if (temp)
+                if (noMainKey)
                 {
                     bossKeyGroup.Add("Z_" + e.Key.ToString());
                 }                              
@@ -175,20 +174,17 @@ namespace oblator
                 var hotKey = string.Join(" + ", keys);
                 
                 this.ShortcutText = hotKey;
-                keys = null;
             }           
             else
             {
                 this.ShortcutText = oldBosskey["keys"].ToString();
             }
-            bossKeyGroup = null;
         }
 
         private void ShowDefaultHotKey()
         {
-            var temp = this.oldBosskey;
-            this.ShortcutText = temp["keys"].ToString();
-            if ("1".Equals(temp["enable"].ToString()))
+            this.ShortcutText = oldBosskey["keys"].ToString();
+            if ("1".Equals(oldBosskey["enable"].ToString()))
             {
                 this.chkEnable.IsChecked = true;
             }
@@ -196,7 +192,6 @@ namespace oblator
             {
                 this.chkEnable.IsChecked = false;
             }
-            this.oldBosskey = temp;           
         }
 
         /// <summary>
@@ -259,28 +254,19 @@ namespace oblator
         /// </summary>
         private bool CheckHasUpdated()
         {
-            var checkTarget = this.oldBosskey;
             bool hasUpdated = false;
-            if (checkTarget == null)
+            if (oldBosskey == null)
             {
                 return hasUpdated;
             }
-            if ((chkEnable.IsChecked == true ? "1" : "0").Equals(checkTarget["enable"].ToString()))
-            {
-                
-            }
-            else
+            if (!(chkEnable.IsChecked == true ? "1" : "0").Equals(oldBosskey["enable"].ToString()))
             {
                 hasUpdated = true;
             }
-            if (ShortcutText.Equals(checkTarget["keys"].ToString()))
-            {
-                
-            }
-            else
+            if (!ShortcutText.Equals(oldBosskey["keys"].ToString()))
             {
                 hasUpdated = true;
-            }            
+            }
 
             if (hasUpdated)
             {

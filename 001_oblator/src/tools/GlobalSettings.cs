@@ -616,28 +616,25 @@ namespace oblator.tools
 
         internal static void SaveWindowSize(int width, int height)
         {
-            do
+            JsonData data = GetInstance().cacheData;
+            // Reuses an existing win_size object, or creates one when the key is missing or
+            // holds null.
+            JsonData json_win_size = data.ContainsKey("win_size") ? data["win_size"] : null;
+            if (!data.ContainsKey("win_size") || json_win_size == null)
             {
-                JsonData data = GetInstance().cacheData;
-                // Reuses an existing win_size object, or creates one when the key is missing or
-                // holds null.
-                JsonData json_win_size = data.ContainsKey("win_size") ? data["win_size"] : null;
-                if (!data.ContainsKey("win_size") || json_win_size == null)
-                {
-                    json_win_size = new JsonData();
-                    data["win_size"] = json_win_size;
-                }
-                json_win_size["w"] = width;
-                json_win_size["h"] = height;
+                json_win_size = new JsonData();
+                data["win_size"] = json_win_size;
+            }
+            json_win_size["w"] = width;
+            json_win_size["h"] = height;
 
-                SaveCacheData();
-            }while (false);
+            SaveCacheData();
         }
 
-        internal static void SaveWindowMaxSettings(bool v)
+        internal static void SaveWindowMaxSettings(bool maximized)
         {
             JsonData data = GetInstance().cacheData;
-            data["max_size"] = v ? "1" : "0";
+            data["max_size"] = maximized ? "1" : "0";
             SaveCacheData();
         }
     }

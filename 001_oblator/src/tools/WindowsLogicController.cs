@@ -122,12 +122,11 @@ namespace oblator.tools
                 }
                 else if ((int)msg.wParam == BROWSER_DEV_TOOL_HOTKEY_ID)
                 {
-                    List<EntityTabContent> tabList = tabContentList;
                     // Bounds check so that no tab selected (0) or an index past the end does not
                     // throw.
-                    if (currentTabIndex > 0 && currentTabIndex <= tabList.Count)
+                    if (currentTabIndex > 0 && currentTabIndex <= tabContentList.Count)
                     {
-                        EntityTabContent itemContent = tabList[currentTabIndex - 1];
+                        EntityTabContent itemContent = tabContentList[currentTabIndex - 1];
                         // Slots of closed tabs are null.
                         if (itemContent != null)
                         {
@@ -279,10 +278,9 @@ namespace oblator.tools
                 return;
             }
 
-            List<EntityTabContent> tabList = tabContentList;
             // The index is one past every slot ever used, because null slots of closed tabs are
             // never reused.
-            int tabIndex = tabList.Count + 1;
+            int tabIndex = tabContentList.Count + 1;
 
             string sessionPartitionPath = null;
             int usedSessionPartitionIndex = 0;
@@ -330,7 +328,7 @@ namespace oblator.tools
 
             EntityTabContent tabContent = new EntityTabContent(tabIndex, newTab, browser);
             tabContent.sessionPartitionIndex = usedSessionPartitionIndex;
-            tabList.Add(tabContent);
+            tabContentList.Add(tabContent);
 
             browser.AddressChanged += BrowserAddress_Changed;
             browser.LoadingStateChanged += Browser_LoadingStateChanged;
@@ -397,9 +395,8 @@ namespace oblator.tools
             {
                 if (newUrl.IndexOf("soldaroautologin.html") != -1)
                 {
-                    List<EntityTabContent> tabList = tabContentList;
                     EntityTabContent item = null;
-                    foreach (EntityTabContent tabContent in tabList)
+                    foreach (EntityTabContent tabContent in tabContentList)
                     {
                         if (tabContent != null)
                         {
@@ -421,9 +418,8 @@ namespace oblator.tools
                 {
                     if (newUrl.IndexOf("type=login") != -1)
                     {
-                        List<EntityTabContent> tabList = tabContentList;
                         EntityTabContent item = null;
-                        foreach (EntityTabContent tabContent in tabList)
+                        foreach (EntityTabContent tabContent in tabContentList)
                         {
                             if (tabContent != null)
                             {
@@ -445,9 +441,8 @@ namespace oblator.tools
                     }
                     else if (newUrl.IndexOf("type=jump") != -1)
                     {
-                        List<EntityTabContent> tabList = tabContentList;
                         EntityTabContent item = null;
-                        foreach (EntityTabContent tabContent in tabList)
+                        foreach (EntityTabContent tabContent in tabContentList)
                         {
                             if (tabContent != null)
                             {
@@ -469,14 +464,13 @@ namespace oblator.tools
                 {
                     // The entrance is matched without its query part, so any parameters of the
                     // game page still match.
-                    string gameEntrance_hostname = GlobalSettings.GetGameEntrance();
-                    string[] tmps = gameEntrance_hostname.Split('?');
-                    string target = tmps[0];
+                    string gameEntrance = GlobalSettings.GetGameEntrance();
+                    string[] entranceParts = gameEntrance.Split('?');
+                    string target = entranceParts[0];
                     if (newUrl.IndexOf(target) != -1)
                     {
-                        List<EntityTabContent> tabList = tabContentList;
                         EntityTabContent item = null;
-                        foreach (EntityTabContent tabContent in tabList)
+                        foreach (EntityTabContent tabContent in tabContentList)
                         {
                             if (tabContent != null)
                             {
@@ -561,20 +555,19 @@ namespace oblator.tools
 
         private void SelectTab(int tabIndex)
         {
-            List<EntityTabContent> tabList = tabContentList;
             // Muting the tab being left only matters when sound is on. This assumes the current
             // slot is non-null, because Tab_Close may have just nulled it.
             if (currentTabIndex > 0 && GlobalSettings.IsSoundOn())
             {
-                EntityTabContent preEntityTab = tabList[currentTabIndex - 1];
+                EntityTabContent preEntityTab = tabContentList[currentTabIndex - 1];
                 if (preEntityTab != null)
                 {
                     preEntityTab.browser.GetBrowserHost().SetAudioMuted(true);
                 }
             }
-            if (tabList.Count >= tabIndex)
+            if (tabContentList.Count >= tabIndex)
             {
-                EntityTabContent entityTab = tabList[tabIndex - 1];
+                EntityTabContent entityTab = tabContentList[tabIndex - 1];
                 if (entityTab != null)
                 {
                     if (entityTab.browser != null)
@@ -596,7 +589,6 @@ namespace oblator.tools
 
         private void CheckTabStatus()
         {
-            List<EntityTabContent> tabList = tabContentList;
             // A count of 1 means there are no tabs. Counts above MAX_TAB_COUNT mean the limit has
             // been reached.
             if (window.tabContainer.Children.Count > MAX_TAB_COUNT || window.tabContainer.Children.Count == 1)
@@ -608,9 +600,9 @@ namespace oblator.tools
                 window.btnAddTab.Visibility = Visibility.Visible;
             }
             int visibleTabCount = 0;
-            for (int i = 1; i <= tabList.Count; i++)
+            for (int i = 1; i <= tabContentList.Count; i++)
             {
-                EntityTabContent entityTab = tabList[i - 1];
+                EntityTabContent entityTab = tabContentList[i - 1];
                 if (entityTab != null)
                 {
                     if (entityTab.tab != null)
@@ -647,12 +639,11 @@ namespace oblator.tools
 
         private void Tab_Close(object sender, EventArgs e)
         {
-            List<EntityTabContent> tabList = tabContentList;
             int tabIndex = (sender as ControlTab).tabIndex;
 
             // Null the slot instead of removing it, so the indices of the other tabs do not shift.
-            EntityTabContent removeItem = tabList[tabIndex - 1];
-            tabList[removeItem.tabIndex - 1] = null;
+            EntityTabContent removeItem = tabContentList[tabIndex - 1];
+            tabContentList[removeItem.tabIndex - 1] = null;
             window.tabContainer.Children.Remove(removeItem.tab);
 
             int partitionIndex = removeItem.sessionPartitionIndex;
@@ -712,7 +703,6 @@ namespace oblator.tools
             tabContent.tab.closeEvent -= Tab_Close;
             tabContent.browser.AddressChanged -= BrowserAddress_Changed;
             tabContent.Dispose();
-            tabContent = null;
         }
 
         internal void RefreshBrowser()
@@ -920,10 +910,9 @@ namespace oblator.tools
         {
             try
             {
-                List<EntityTabContent> tabList = tabContentList;
-                if (tabList != null && tabList.Count > 0)
+                if (tabContentList != null && tabContentList.Count > 0)
                 {
-                    foreach (EntityTabContent item in tabList)
+                    foreach (EntityTabContent item in tabContentList)
                     {
                         if (item != null)
                         {
