@@ -18,12 +18,11 @@ namespace AppLauncher
 
         protected override void OnStartup(StartupEventArgs e)
         {
-            // 统一互斥体ID
+            // 互斥体ID
             const string mutexId = "{4887BE65-1DCF-4854-BB74-99BE65F08011}";
 
             try
             {
-                // 1. 统一初始化模式
                 _mutex = new Mutex(true, mutexId, out bool createNew);
                 // Only a newly created mutex is owned by this instance; the flag later decides
                 // whether ReleaseMutex may be called.
@@ -68,7 +67,6 @@ namespace AppLauncher
 
         public void ReleaseMutex()
         {
-            // 增强版互斥体释放
             if (_mutex != null)
             {
                 try
